@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using Assets.Scripts.Loaders;
 using Assets.ToolPhysicsAdjuster;
 using XmlPhysicsShapePolygon = Assets.Scripts.XmlPhysicsShapePolygon;
+using Screen = UnityEngine.Screen;
 
 public class GUILoader : MonoBehaviour
 {
