@@ -81,7 +81,7 @@ namespace UnityEngine
             get
             {
                 Vector3 f = this * Vector3.forward, r = this * Vector3.right, u = this * Vector3.up;
-                var radians = new[] {Math.Asin(Math.Max(-1, Math.Min(1, -f.y))), Math.Atan2(f.x, f.z), Math.Atan2(r.y, u.y)};
+                var radians = new[] {Math.Atan2(-f.y, Math.Sqrt(f.x * f.x + f.z * f.z)), Math.Atan2(f.x, f.z), Math.Atan2(r.y, u.y)};
                 var degrees = Array.ConvertAll(radians, a => (float)((a * 180 / Math.PI % 360 + 360) % 360));
                 return new Vector3(degrees[0], degrees[1], degrees[2]);
             }

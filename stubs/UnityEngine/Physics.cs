@@ -72,7 +72,7 @@ namespace UnityEngine
                 near = Math.Max(near, Math.Min(toMin, toMax));
                 far = Math.Min(far, Math.Max(toMin, toMax));
             }
-            return near > far ? new RaycastHit() : new RaycastHit {distance = near, point = ray.origin + ray.direction * near, collider = collider};
+            return near <= far ? new RaycastHit {distance = near, point = ray.origin + ray.direction * near, collider = collider} : new RaycastHit();
         }
     }
 }
