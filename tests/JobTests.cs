@@ -143,7 +143,7 @@ public class JobTests
     [Fact]
     public void MiddleDragMovesTheSelectedShape()
     {
-        Run("click 340 30", "click " + At(0, 0), "keydown LeftControl", "mousedown 2 " + At(0, 0), "mousemove 913 300", "mouseup 2 913 300");
+        Run("click 340 30", "click " + At(0, 0), "keydown LeftControl", "mousedown 2 " + At(0, 0), "mousemove 913 300", "mouseup 2 913 300", "keyup LeftControl");
         Assert.StartsWith("(0.15, 0.15, 0.00)", Of("box"));
         Assert.Contains("<offset>0.150;0.150</offset>", Description);
     }
@@ -191,7 +191,7 @@ public class JobTests
         Run("click 690 15", "click 800 15", "type 1;0.5;0", "click 870 35");
         Call("onTurretChosen", RuleTests.Write("cube.obj", RuleTests.Cube));
         Call("onTurretTextureChosen", Png());
-        var output = Run("keydown LeftControl", "keydown LeftShift", "mousedown 0 1040 15", "mouseup 0 1040 15", "show");
+        var output = Run("keydown LeftControl", "keydown LeftShift", "mousedown 0 1040 15", "mouseup 0 1040 15", "keyup LeftControl", "keyup LeftShift", "show");
         Assert.Contains("TurretModel at (1.00, 0.50, 0.00) rotation (0.00, 0.00, 9.00) scale (1.00, 1.00, 1.00) material Turret texture 4x2", output);
         Assert.Contains("TextField (980, 25, 75, 20) -9", output);
     }
