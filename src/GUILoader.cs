@@ -316,7 +316,7 @@ public class GUILoader : MonoBehaviour
 
         }
 
-        descrPhys = newDoc.ToString();
+        descrPhys = string.Join(Environment.NewLine, newDoc.Elements());
     }
     void OnGUI()
     {

@@ -156,7 +156,8 @@ public class JobTests
         Run("click " + At(1, 0), "click 480 30");
         Assert.Null(GameObject.Find("box"));
         Assert.DoesNotContain("box", Description);
-        Assert.Contains("<type>circle</type>", Description);
+        Assert.DoesNotContain("Exception", Run("click 250 80"));
+        Assert.Equal("cylinder", GameObject.FindGameObjectsWithTag("tempobj").Single().name);
     }
 
     [Fact]
