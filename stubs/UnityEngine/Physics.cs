@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-
         // The box that the collider stands for, in its object's own space.
         internal virtual Bounds box => new Bounds {min = Vector3.one * -0.5f, max = Vector3.one * 0.5f};
     }
@@ -46,8 +44,7 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction)
         {
             var ray = new Ray(origin, direction);
-            return Object.FindObjectsOfType<Collider>().Where(collider => collider.enabled)
-                .Select(collider => Cast(collider, ray)).Where(hit => hit.collider != null).ToArray();
+            return Object.FindObjectsOfType<Collider>().Select(collider => Cast(collider, ray)).Where(hit => hit.collider != null).ToArray();
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
