@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using BelnoFen.SpaceRPG.Common.Xml.Parsers;
@@ -46,6 +47,7 @@ public class GUILoader : MonoBehaviour
     float hScaleYSliderValue;
     float modelScale;
     Texture2D modelTexture;
+    Texture2D turretTexture;
     Vector3 mouseOffset = Vector3.zero;
     Vector3 mouseOffsetWorld;
     Vector2 mouseWorldCoordinates = Vector2.zero;
@@ -71,6 +73,7 @@ public class GUILoader : MonoBehaviour
             if (go != null)
             {
                 var oldColor = go.GetComponent<Renderer>().material.color;
+                DestroyImmediate(go.GetComponent<Renderer>().material);
                 go.GetComponent<Renderer>().material = GetModelMaterial();
                 go.GetComponent<Renderer>().material.color = oldColor;
 
@@ -133,9 +136,21 @@ public class GUILoader : MonoBehaviour
     }
 
 
+    static XDocument ParseShapes(string descr)
+    {
+        try
+        {
+            return XDocument.Parse("<shapes>" + descr + "</shapes>");
+        }
+        catch (XmlException)
+        {
+            return null;
+        }
+    }
+
     void ApplyString()
     {
-        var root = XDocument.Parse("<shapes>" + descrPhys + "</shapes>");
+        var root = ParseShapes(descrPhys);
         if (root != null)
         {
             var res = root.Root.Elements().Select(xShape => XmlPhysicsParser.ParseShape(xShape)).ToArray();
@@ -386,7 +401,7 @@ public class GUILoader : MonoBehaviour
         //BOX
         if (GUI.Button(new Rect(325, 10, 40, 40), "Box"))
         {
-            var root = XDocument.Parse("<shapes>" + descrPhys + "</shapes>");
+            var root = ParseShapes(descrPhys);
             if (root != null)
             {
                 var xnew =
@@ -413,7 +428,7 @@ public class GUILoader : MonoBehaviour
 
         if (GUI.Button(new Rect(370, 10, 40, 40), "Cir"))
         {
-            var root = XDocument.Parse("<shapes>" + descrPhys + "</shapes>");
+            var root = ParseShapes(descrPhys);
             if (root != null)
             {
                 var xnew = XElement.Parse(
@@ -438,7 +453,7 @@ public class GUILoader : MonoBehaviour
 
         if (GUI.Button(new Rect(415, 10, 40, 40), "Pol"))
         {
-            var root = XDocument.Parse("<shapes>" + descrPhys + "</shapes>");
+            var root = ParseShapes(descrPhys);
             if (root != null)
             {
                 var xnew =
@@ -644,6 +659,8 @@ public class GUILoader : MonoBehaviour
     void onTextureChosen(string path)
     {
         var data = File.ReadAllBytes(path);
+        if (modelTexture != null)
+            DestroyImmediate(modelTexture);
         modelTexture = null;
         modelTexture = new Texture2D(0, 0, TextureFormat.ARGB32, true);
         modelTexture.LoadImage(data);
@@ -671,7 +688,10 @@ public class GUILoader : MonoBehaviour
     void onTurretTextureChosen(string path)
     {
         var data = File.ReadAllBytes(path);
+        if (turretTexture != null)
+            DestroyImmediate(turretTexture);
         var texture = new Texture2D(0, 0, TextureFormat.ARGB32, true);
+        turretTexture = texture;
         texture.LoadImage(data);
 
         TurretMaterial.SetTexture("_MainTex", texture);

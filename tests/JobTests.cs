@@ -227,7 +227,7 @@ public class JobTests
     {
         Run("click 340 30");
         var output = Run("click 100 300", "type <shape>", "click 250 80");
-        Assert.Contains("XmlException", output);
+        Assert.Contains("Error: Wrong format", output);
         Assert.Single(GameObject.FindGameObjectsWithTag("tempobj"));
 
         output = Run("click 690 15", "click 800 15", "type 1;2", "click 870 35", "click 800 15", "type a;b;c", "click 870 35");
