@@ -521,12 +521,9 @@ public class GUILoader : MonoBehaviour
 
         if (pivot.gameObject.activeInHierarchy)
         {
-            var v = pivot.transform.position;
-
             pivotCoordinates = GUI.TextField(new Rect(720, 5, 190, 20), pivotCoordinates);
             if (GUI.Button(new Rect(830, 25, 80, 20), "Apply"))
             {
-                bool isOk = false;
                 var splits = pivotCoordinates.Split(';');
                 if (splits.Length == 3)
                 {
@@ -536,7 +533,6 @@ public class GUILoader : MonoBehaviour
                     if (float.TryParse(splits[0], out x) && float.TryParse(splits[1], out y) && float.TryParse(splits[2], out z))
                     {
                         pivot.transform.position = new Vector3(x, y, z);
-                        isOk = true;
                     }
                     else
                     {
@@ -627,7 +623,7 @@ public class GUILoader : MonoBehaviour
         }
 
         //MOUSE COORDINATES
-        GUI.TextField(new Rect(Screen.width - 130, Screen.height - 35, 120, 25), string.Empty + mouseWorldCoordinates.x.ToString("F3") + "," + mouseWorldCoordinates.y.ToString("F3"));
+        GUI.TextField(new Rect(Screen.width - 130, Screen.height - 35, 120, 25), mouseWorldCoordinates.x.ToString("F3") + "," + mouseWorldCoordinates.y.ToString("F3"));
     }
 
     void onModelChosen(string path)
@@ -661,7 +657,6 @@ public class GUILoader : MonoBehaviour
         var data = File.ReadAllBytes(path);
         if (modelTexture != null)
             DestroyImmediate(modelTexture);
-        modelTexture = null;
         modelTexture = new Texture2D(0, 0, TextureFormat.ARGB32, true);
         modelTexture.LoadImage(data);
 
@@ -784,12 +779,11 @@ public class GUILoader : MonoBehaviour
     void RenderGuiSlider(Rect lblPosition, String lblText, Rect sliderPosition, ref float value)
     {
         GUI.Label(lblPosition, lblText);
-        var Delta =
-            GetDeltaModifierCoeff();
+        var delta = GetDeltaModifierCoeff();
 
         var old = value;
 
-        value = GUI.HorizontalSlider(sliderPosition, old, old - 1.5f * Delta, old + 1.5f * Delta);
+        value = GUI.HorizontalSlider(sliderPosition, old, old - 1.5f * delta, old + 1.5f * delta);
     }
 
     // Use this for initialization
@@ -843,7 +837,6 @@ public class GUILoader : MonoBehaviour
                 bPlaneMode = false;
             }
         }
-        if (descrPhys.Length == 0) descrPhys = string.Empty;
 
 
 
@@ -874,7 +867,7 @@ public class GUILoader : MonoBehaviour
         mouseOffsetWorld.x *= -1; //inverse x coordinate
 
 
-        oldMousePosition = new Vector3(Input.mousePosition.x, Input.mousePosition.y, Input.mousePosition.z);
+        oldMousePosition = Input.mousePosition;
 
         if (hRadiusSliderValue != hOldRadiusSliderValue || hScaleXSliderValue != hOldScaleXSliderValue || hScaleYSliderValue != hOldScaleYSliderValue || hAngleValue != hOldAngleValue)
         {
