@@ -640,8 +640,8 @@ public class GUILoader : MonoBehaviour
 
         var s = GetBoudingSphere(go.GetComponent<MeshFilter>().mesh.vertices);
 
-        go.transform.position = new Vector3(0, 0, 0);
-        go.transform.eulerAngles = new Vector3(0, 0, 0);
+        go.transform.position = Vector3.zero;
+        go.transform.eulerAngles = Vector3.zero;
         go.name = "CurrentLoadedModel";
 
         isLoaded = true;
@@ -789,7 +789,7 @@ public class GUILoader : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        pivot = (Transform)Instantiate(PivotPrefab, new Vector3(0, 0, 0), Quaternion.identity);
+        pivot = (Transform)Instantiate(PivotPrefab, Vector3.zero, Quaternion.identity);
         pivot.gameObject.SetActive(false);
 
         string[] args = System.Environment.GetCommandLineArgs();
