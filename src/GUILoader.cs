@@ -106,7 +106,7 @@ public class GUILoader : MonoBehaviour
     }
 
 
-    static float GetBoudingSphere(Vector3[] newVerts)
+    static float GetBoundingSphere(Vector3[] newVerts)
     {
         var minC = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
         var maxC = new Vector3(float.MinValue, float.MinValue, float.MinValue);
@@ -175,10 +175,10 @@ public class GUILoader : MonoBehaviour
         var tr = new Triangulator(polyMesh);
         var indices = tr.Triangulate();
 
-        var verticies = pol.Points.Select(el => new Vector3(el.X.Value, el.Y.Value, 0)).ToArray();
+        var vertices = pol.Points.Select(el => new Vector3(el.X.Value, el.Y.Value, 0)).ToArray();
 
         var mesh = new Mesh();
-        mesh.vertices = verticies;
+        mesh.vertices = vertices;
 
         mesh.triangles = indices;
         mesh.RecalculateNormals();
@@ -638,7 +638,7 @@ public class GUILoader : MonoBehaviour
         var wf = go.AddComponent<WireFrameRenderer>();
         wf.mat = SelectedMaterial;
 
-        var s = GetBoudingSphere(go.GetComponent<MeshFilter>().mesh.vertices);
+        var s = GetBoundingSphere(go.GetComponent<MeshFilter>().mesh.vertices);
 
         go.transform.position = Vector3.zero;
         go.transform.eulerAngles = Vector3.zero;
