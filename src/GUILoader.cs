@@ -685,11 +685,10 @@ public class GUILoader : MonoBehaviour
         var data = File.ReadAllBytes(path);
         if (turretTexture != null)
             DestroyImmediate(turretTexture);
-        var texture = new Texture2D(0, 0, TextureFormat.ARGB32, true);
-        turretTexture = texture;
-        texture.LoadImage(data);
+        turretTexture = new Texture2D(0, 0, TextureFormat.ARGB32, true);
+        turretTexture.LoadImage(data);
 
-        TurretMaterial.SetTexture("_MainTex", texture);
+        TurretMaterial.SetTexture("_MainTex", turretTexture);
 
     }
 
